@@ -1,0 +1,27 @@
+namespace BELVARIA_API.Models
+{
+    public partial class WDSKTCITEM
+    {
+        /// <summary>
+        /// Item record tied to a company, as location is. price and invdate are held as text, not
+        /// as numbers or dates.
+        /// </summary>
+        public string barcode { get; set; }
+        public string make { get; set; }
+        public string model { get; set; }
+        public string sn { get; set; }
+        public string machid { get; set; }
+        public string storeno { get; set; }
+        public string division { get; set; }
+        public string location { get; set; }
+        public string userid { get; set; }
+        public string invdate { get; set; }
+        public string nf { get; set; }
+        public string contractno { get; set; }
+        public string attachcust { get; set; }
+        public string machcust { get; set; }
+        public string locationcust { get; set; }
+        public string price { get; set; }
+        public string company { get; set; }
+    }
+}
