@@ -103,7 +103,7 @@ namespace Xamarin_Layouts
         }
 
 
-        protected async Task<string> OnEntryCompleted(object sender, EventArgs args)
+        protected async void OnEntryCompleted(object sender, EventArgs args)
         {
             Entry txt = (Entry)sender;
 
@@ -145,7 +145,6 @@ namespace Xamarin_Layouts
 
             showLoading (false);
 
-            return "";
         }
 
         public async Task<string> processBadge(string _badge, Boolean _isScan) {
@@ -346,7 +345,7 @@ namespace Xamarin_Layouts
             return "";
         }
 
-        protected async Task<string> scan_Clicked (object sender, EventArgs args) {
+        protected async void scan_Clicked (object sender, EventArgs args) {
             var btn = (Button)sender;
             // CommandParameter comes from the XAML as "badge", "zone" or "item". A value that
             // matches none of the utilities constants opens no scanner.
@@ -359,7 +358,6 @@ namespace Xamarin_Layouts
             if (scanType == utilities.m_ZONE) { await utilities.goScan (utilities.m_ZONE, true); }
             if (scanType == utilities.m_ITEM) { await utilities.goScan (utilities.m_ITEM, true); }
 
-            return "";
         }
 
         /// <summary>
@@ -635,7 +633,7 @@ namespace Xamarin_Layouts
             return "";
         }
 
-        protected async Task btn_SubmitNewClicked(object sender, EventArgs args)
+        protected async void btn_SubmitNewClicked(object sender, EventArgs args)
         {
 
             showLoading(true);

@@ -80,7 +80,7 @@ namespace Xamarin_Layouts
                 resetPage();
             }
         }
-        protected async Task<string> OnEntryCompleted(object sender, EventArgs args)
+        protected async void OnEntryCompleted(object sender, EventArgs args)
         {
             Entry txt = (Entry)sender;
             if (txt==txt_Badge)
@@ -91,7 +91,6 @@ namespace Xamarin_Layouts
             {
                 await processItem(txt.Text.Trim(),false);
             }
-            return "";
         }
         
         public async Task<string> processBadge(string _badge, bool _isScan)
@@ -180,7 +179,7 @@ namespace Xamarin_Layouts
 
             return "";
         }
-        protected async Task<string> scan_Clicked(object sender, EventArgs args)
+        protected async void scan_Clicked(object sender, EventArgs args)
         {
             Button btn = (Button)sender;
             string scanType = btn.CommandParameter.ToString();
@@ -194,7 +193,6 @@ namespace Xamarin_Layouts
             {
                 await utilities.goScan(utilities.m_ITEM, true);
             }                       
-            return "";
         }
 
         private async Task<bool> validate_item(string _item)

@@ -9,7 +9,6 @@ using ZXing.Common;
 using ZXing.Mobile;
 
 using Newtonsoft.Json;
-using BELVARIA_API.Mobile;
 using BELVARIA_API.Models;
 
 namespace Xamarin_Layouts

@@ -29,6 +29,7 @@ namespace Xamarin_Layouts
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            setLogin();
         }
     }
 } 
