@@ -52,6 +52,13 @@ public class utilities
             m_baseUrl = "https://api.inventory-host.example:465/wds_api/";
         }
 
+        // WDS_API_HOST (e.g. http://127.0.0.1:5080) takes the place of the sites' scheme, host and port
+        string m_host = Environment.GetEnvironmentVariable("WDS_API_HOST");
+        if (!String.IsNullOrEmpty(m_host))
+        {
+            m_baseUrl = m_host.TrimEnd('/') + new Uri(m_baseUrl).AbsolutePath;
+        }
+
         return m_baseUrl;
     }
 
