@@ -89,6 +89,16 @@ namespace StandInPhone
             return (said == null ? "" : said + Environment.NewLine) + Screen();
         }
 
+        /// <summary>
+        /// Runs _action on the UI thread as a handler of the app would run, and returns the
+        /// screen after it.
+        /// </summary>
+        public string Run(Action _action)
+        {
+            onUiThread(_action);
+            return Screen();
+        }
+
         string run(string _command, string _name, string _text, string _rest)
         {
             if (alerts.Count > 0 && _command != "answer")
