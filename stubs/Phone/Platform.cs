@@ -173,20 +173,6 @@ namespace StandInPhone
             }
         }
 
-        public override void Send(SendOrPostCallback _callback, object _state)
-        {
-            if (IsCurrent)
-            {
-                _callback(_state);
-                return;
-            }
-            using (var done = new ManualResetEventSlim())
-            {
-                Post(_ => { try { _callback(_); } finally { done.Set(); } }, _state);
-                done.Wait();
-            }
-        }
-
         public override void OperationStarted() => Interlocked.Increment(ref running);
 
         public override void OperationCompleted()
