@@ -83,9 +83,17 @@ namespace StandInPhone
             string name = words.Length > 1 ? words[1] : "";
             string text = words.Length > 2 ? words[2] : "";
             string rest = words.Length > 1 ? _line.Trim().Substring(command.Length).Trim() : "";
-            string said = null;
 
-            onUiThread(() => said = run(command, name, text, rest));
+            return act(() => run(command, name, text, rest));
+        }
+
+        /// <summary>
+        /// Runs _step on the UI thread and returns what it said, if anything, over the screen.
+        /// </summary>
+        string act(Func<string> _step)
+        {
+            string said = null;
+            onUiThread(() => said = _step());
             return (said == null ? "" : said + Environment.NewLine) + Screen();
         }
 
@@ -142,7 +150,7 @@ namespace StandInPhone
                 case "answer":
                     return answer(_rest);
                 case "scan":
-                    return Scan(_rest, BarcodeFormat.CODE_39);
+                    return scan(_rest, BarcodeFormat.CODE_39);
             }
             return "Commands: tap NAME|TEXT, type NAME TEXT, fill NAME TEXT, toggle NAME, menu, back, answer TEXT, scan TEXT, quit.";
         }
@@ -195,10 +203,18 @@ namespace StandInPhone
         }
 
         /// <summary>
-        /// Holds a label of _text in _format before the camera: ZXing.Net's writer draws it, and
-        /// the open scanner page decodes the frame.
+        /// Holds a label of _text in _format before the camera, as the scan command does with
+        /// Code 39, and returns the screen after it.
         /// </summary>
         public string Scan(string _text, BarcodeFormat _format)
+        {
+            return act(() => scan(_text, _format));
+        }
+
+        /// <summary>
+        /// ZXing.Net's writer draws the label, and the open scanner page decodes the frame.
+        /// </summary>
+        string scan(string _text, BarcodeFormat _format)
         {
             if (!(Visible is ZXingScannerPage scanner))
             {
@@ -206,7 +222,7 @@ namespace StandInPhone
             }
             var writer = new BarcodeWriterPixelData { Format = _format, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = 160, Margin = 10 } };
             var label = writer.Write(_text);
-            onUiThread(() => scanner.OnCameraFrame(label.Pixels, label.Width, label.Height));
+            scanner.OnCameraFrame(label.Pixels, label.Width, label.Height);
             return null;
         }
 

@@ -42,8 +42,7 @@ public class ScanTests
 
             Assert.Contains("(torch on)", app.Do("tap Flash"));
             Assert.DoesNotContain("(torch on)", app.Do("tap Flash"));
-            app.Phone.Scan("123456", BarcodeFormat.QR_CODE);
-            Assert.StartsWith("== * SCAN BADGE * ==", app.Phone.Screen());
+            Assert.StartsWith("== * SCAN BADGE * ==", app.Phone.Scan("123456", BarcodeFormat.QR_CODE));
 
             string screen = app.Do("tap Cancel");
             Assert.StartsWith("== Inquiry ==", screen);
