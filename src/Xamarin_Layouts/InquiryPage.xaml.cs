@@ -164,13 +164,17 @@ namespace Xamarin_Layouts
             }
 
             // The item list is tried first, and open transactions only when that returns false,
-            // which includes a connection error. The inquiry is recorded whatever either lookup
-            // found.
+            // which includes a connection error. The inquiry is recorded only when a lookup got a
+            // response, which sets lbl_Item to this item.
+            lbl_Item.Text = "";
             if (! await validate_item(_item))
             {
                 await validate_item_transactions(_item);
             }
-            await insert_inquiry();          
+            if (lbl_Item.Text != "")
+            {
+                await insert_inquiry();
+            }
 
             // Only the item is cleared after recording, so the next item can be entered under the
             // same badge.
@@ -214,8 +218,7 @@ namespace Xamarin_Layouts
                     HttpResponseMessage response = await client.GetAsync(new Uri(url));
 
                     // Set once a response arrives, even a failed one, because insert_inquiry takes
-                    // the barcode from this label. If the request throws, the label keeps its
-                    // earlier value.
+                    // the barcode from this label. If the request throws, the label stays blank.
                     lbl_Item.Text = _item;
                     
                     if (response.IsSuccessStatusCode)

@@ -76,6 +76,14 @@ public sealed class AppOnPhone : IDisposable
         Api.Dispose();
     }
 
+    /// <summary>
+    /// Starts the Web API replacement again on the same address, with data.json's rows.
+    /// </summary>
+    public void RestartApi()
+    {
+        Api = new WebApiServer(Api.Url);
+    }
+
     public void Dispose()
     {
         Phone.Dispose();

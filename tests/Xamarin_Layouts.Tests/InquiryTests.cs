@@ -53,6 +53,23 @@ public class InquiryTests
     }
 
     [Fact]
+    public void An_item_that_neither_lookup_reaches_is_not_recorded_with_the_last_ones_details()
+    {
+        using (var app = new AppOnPhone())
+        {
+            atInquiryItem(app);
+            app.Do("type txt_Item 1000001");
+            app.StopApi();
+
+            Assert.Contains("** Item - Error Connection:", app.Do("type txt_Item 1000003", "answer OK"));
+            app.RestartApi();
+            app.Do("answer OK");
+
+            Assert.Empty(app.Transactions());
+        }
+    }
+
+    [Fact]
     public void Inquiry_refuses_a_short_badge_and_refresh_resets_it()
     {
         using (var app = new AppOnPhone())
