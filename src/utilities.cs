@@ -134,7 +134,7 @@ public class utilities
         try
         {
             // A new client for each call, disposed when the block ends.
-            using (HttpClient client2 = new HttpClient(new ModernHttpClient.NativeMessageHandler()))
+            using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler()))
             {
                 // serialize Object into json and add to content to pass over the wire to the Web API
                 var json = Newtonsoft.Json.JsonConvert.SerializeObject(_postObject);
@@ -144,25 +144,25 @@ public class utilities
                 // update.
                 string url = await getBaseAPIURL() + _postParams;
 
-                HttpResponseMessage response3 = null;
+                HttpResponseMessage response = null;
 
                 // if this is a new record post (insert) otherwise it's a put (update)
                 if (_isNew)
                 {
                     // _isNew true sends POST (insert). The default false sends PUT (update) to the
                     // same url.
-                    response3 = await client2.PostAsync(url, content);
+                    response = await client.PostAsync(url, content);
                 }
                 else
                 {
-                    response3 = await client2.PutAsync(url, content);
+                    response = await client.PutAsync(url, content);
                 }
 
                 // throw an exception when not successful - e.g 400 or 500 errors
-                response3.EnsureSuccessStatusCode();
+                response.EnsureSuccessStatusCode();
 
                 // only goes here if HTTP Success codes e.g. 200s
-                if (response3.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
                     return "Item processed successfully.";
                 }
@@ -192,16 +192,16 @@ public class utilities
         // caller gets either that body or text starting "ERROR: ".
         try
         {
-            using (HttpClient client2 = new HttpClient(new ModernHttpClient.NativeMessageHandler()))
+            using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler()))
             {
                 string url = await getBaseAPIURL() + _postParams;
 
-                HttpResponseMessage response3 = await client2.DeleteAsync(url);
+                HttpResponseMessage response = await client.DeleteAsync(url);
 
                 // throw an exception when not successful - e.g 400 or 500 errors
-                response3.EnsureSuccessStatusCode();
+                response.EnsureSuccessStatusCode();
 
-                return await response3.Content.ReadAsStringAsync();
+                return await response.Content.ReadAsStringAsync();
             }
         }
         catch (Exception ex)
@@ -272,7 +272,7 @@ public class utilities
         };
 
         // add cancel button on top of the default overlay
-        ((Grid)doc).Children.Add(cancelBtn);
+        doc.Children.Add(cancelBtn);
 
         var scanPage = new ZXing.Net.Mobile.Forms.ZXingScannerPage(options, doc);
 
@@ -393,16 +393,16 @@ public class utilities
 
         try
         {
-            var url4 = await getBaseAPIURL() + API_LOCATIONS;
+            var url = await getBaseAPIURL() + API_LOCATIONS;
             // escape quotes and encode the values before placing them into the OData filter
             string zoneValue = Uri.EscapeDataString((_zone ?? "").Replace("'", "''"));
             string companyValue = Uri.EscapeDataString((App.UserContainer.company ?? "").Replace("'", "''"));
             // Gives ?$filter=location1 eq 'Z1' and company eq 'C1', with spaces sent as %20.
-            url4 = url4 + "?$filter=location1%20eq%20" + "\'" + zoneValue + "\'%20and%20company%20eq%20" + "\'" + companyValue + "\'";
+            url = url + "?$filter=location1%20eq%20" + "\'" + zoneValue + "\'%20and%20company%20eq%20" + "\'" + companyValue + "\'";
 
             using (HttpClient client = new HttpClient(new ModernHttpClient.NativeMessageHandler()))
             {
-                HttpResponseMessage response = await client.GetAsync(new Uri(url4));
+                HttpResponseMessage response = await client.GetAsync(new Uri(url));
 
                 if (response.IsSuccessStatusCode)
                 {
