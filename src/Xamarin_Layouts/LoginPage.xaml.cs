@@ -79,9 +79,9 @@ namespace Xamarin_Layouts
                     HttpResponseMessage response = await client.GetAsync(new Uri(_query_by_logon));
                     if (response.IsSuccessStatusCode)
                     {
-                        BELVARIA_API.Models.user stuff = JsonConvert.DeserializeObject<BELVARIA_API.Models.user>(await response.Content.ReadAsStringAsync());
+                        BELVARIA_API.Models.user user = JsonConvert.DeserializeObject<BELVARIA_API.Models.user>(await response.Content.ReadAsStringAsync());
 
-                        if (txt_Password.Text.Trim() != stuff.pass.Trim()){
+                        if (txt_Password.Text.Trim() != user.pass.Trim()){
                             lbl_Message.Text = "Password incorrect.";
                             txt_Password.Text = "";
                             txt_Password.Focus();
@@ -90,15 +90,15 @@ namespace Xamarin_Layouts
                         else
                         {
                             App.IsUserLoggedIn = true;
-                            App.UserContainer = stuff;
+                            App.UserContainer = user;
                             txt_Password.Text = "";
                             txt_User.Text = "";
                             btn_Login.IsEnabled = false;
 
                             // Save Settings
-                            Application.Current.Properties[utilities.m_USER_LOGON] = stuff.logon;
-                            Application.Current.Properties[utilities.m_USER_COMPANY] = stuff.company;
-                            Application.Current.Properties[utilities.m_USER_DIVISION] = stuff.division;
+                            Application.Current.Properties[utilities.m_USER_LOGON] = user.logon;
+                            Application.Current.Properties[utilities.m_USER_COMPANY] = user.company;
+                            Application.Current.Properties[utilities.m_USER_DIVISION] = user.division;
                             await Application.Current.SavePropertiesAsync();
 
                             var _NP = new NavigationPage(new HomePage());
