@@ -36,7 +36,7 @@ namespace Xamarin_Layouts
         lbl_Message.Text = "TEST MODE toggled OFF successfully";
       }
 
-      App.Current.Properties[utilities.m_IS_TEST_MODE] = (Boolean)e.Value;
+      App.Current.Properties[utilities.m_IS_TEST_MODE] = e.Value;
       // Writes the choice to storage now rather than waiting for the app to sleep.
       await App.Current.SavePropertiesAsync();
     }
