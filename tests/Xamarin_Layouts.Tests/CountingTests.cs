@@ -2,7 +2,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// Counting: badge, zone, item (PLAN.md job 7).
+/// Counting: badge, zone, item.
 /// </summary>
 public class CountingTests
 {

@@ -1,7 +1,7 @@
 using Xunit;
 
 /// <summary>
-/// Inquiry: badge, then item (PLAN.md job 8).
+/// Inquiry: badge, then item.
 /// </summary>
 public class InquiryTests
 {

@@ -2,7 +2,7 @@ using Xunit;
 using ZXing;
 
 /// <summary>
-/// The camera scan of utilities.goScan (PLAN.md job 9).
+/// The camera scan of utilities.goScan.
 /// </summary>
 public class ScanTests
 {

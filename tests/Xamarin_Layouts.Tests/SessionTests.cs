@@ -5,7 +5,7 @@ using Xamarin_Layouts;
 using Xunit;
 
 /// <summary>
-/// Start, sign-in, Dashboard, side menu, logout and Settings (PLAN.md jobs 1 to 6).
+/// Start, sign-in, Dashboard, side menu, logout and Settings.
 /// </summary>
 public class SessionTests
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// The beeps reach the speaker as tones of utilities' frequencies and lengths (PLAN.md job 10).
+/// The beeps reach the speaker as tones of utilities' frequencies and lengths.
 /// </summary>
 public class SoundTests
 {
